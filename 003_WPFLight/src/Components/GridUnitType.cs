@@ -1,0 +1,7 @@
+namespace WPFLight.Components
+{
+    public enum GridUnitType
+    {
+        Auto, Pixel, Absolute, Star
+    }
+}

@@ -1,0 +1,7 @@
+namespace WPFLight.Components
+{
+    public enum HorizontalAlignment
+    {
+        Left, Right, Center, Stretch
+    }
+}

@@ -1,0 +1,7 @@
+namespace WPFLight.Components
+{
+    public enum TextAlignment
+    {
+        Left, Right, Center
+    }
+}

@@ -1,0 +1,29 @@
+namespace WPFLight.Components
+{
+    /// <summary>
+    /// Widths of the four sides of a frame (margins, borders), in design units.
+    /// </summary>
+    public struct Thickness
+    {
+        public Thickness(float uniform)
+            : this(uniform, uniform, uniform, uniform)
+        {
+        }
+
+        public Thickness(float left, float top, float right, float bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public float Left { get; }
+
+        public float Top { get; }
+
+        public float Right { get; }
+
+        public float Bottom { get; }
+    }
+}
