@@ -14,6 +14,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Threading.Tasks;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
+using xFunc.Maths.Renderer;
 
 namespace Graph3D
 {

@@ -13,6 +13,7 @@ using WPFLight;
 using WPFLight.Animations;
 using WPFLight.Components;
 using Microsoft.Xna.Framework.GamerServices;
+using xFunc.Maths.Renderer;
 using Plane = WPFLight.Components.Plane;
 
 namespace Graph3D
@@ -1103,7 +1104,7 @@ namespace Graph3D
             {
                 this.GetScreen<FunctionScreen>().AngleMeasurement = this.CurrentFunctionG.AngleMeasurement;
 
-                if (this.CurrentFunctionG.GetFnType() == FunctionType.Simple)
+                if (this.CurrentFunctionG.GetFnType() == FunctionType.Cartesian)
                 {
                     xFunc.Maths.Renderer.RenderOptions.SwapVariables(false);
                     this.graphG.SetFunction(this.CurrentFunctionG);
@@ -1126,7 +1127,7 @@ namespace Graph3D
             {
                 this.GetScreen<FunctionScreen>().AngleMeasurement = this.CurrentFunctionH.AngleMeasurement;
 
-                if (this.CurrentFunctionH.GetFnType() == FunctionType.Simple)
+                if (this.CurrentFunctionH.GetFnType() == FunctionType.Cartesian)
                 {
                     xFunc.Maths.Renderer.RenderOptions.SwapVariables(false);
                     this.graphH.SetFunction(this.CurrentFunctionH);

@@ -9,6 +9,7 @@ namespace Graph3D.Components {
     using xFunc.Maths.Expressions;
     using xFunc.Maths.Renderer;
     using Microsoft.Xna.Framework.Input.Touch;
+    using Rectangle = WPFLight.Components.Rectangle;
 
     /// <summary>
     /// Represents a math expression container.
@@ -150,9 +151,9 @@ namespace Graph3D.Components {
             // Thumb position scales the offset by view/content. For example, an offset of -100
             // with height 200 and content 400 gives Top 50.
             if (this.ActualHeight < this.measure.Y)
-                this.rcVScroll.Top = (Int32)-(this.VerticalOffset * this.ActualHeight / this.measure.Y);
+                this.rcVScroll.Top = (Int32)(-(this.VerticalOffset * this.ActualHeight / this.measure.Y));
             if (this.ActualWidth < this.measure.X)
-                this.rcHScroll.Left = (Int32)-(this.HorizontalOffset * this.ActualWidth / this.measure.X);
+                this.rcHScroll.Left = (Int32)(-(this.HorizontalOffset * this.ActualWidth / this.measure.X));
 
             if (this.Expression != null)
                 this.Expression.Update(gameTime);

@@ -1316,7 +1316,7 @@ namespace Graph3D.Screens {
             button.Tag = origType;
             // Alpha 210 of 255 makes every keypad button slightly translucent, whatever alpha its
             // colour table gives.
-            button.Background = new Color(button.Background.R, button.Background.G, button.Background.B, 210);
+            button.Background = new Color(button.Background.R, button.Background.G, button.Background.B, (byte)210);
 
             if (row != null)
                 Grid.SetRow(gridRoot, button, row.Value);
@@ -1393,7 +1393,7 @@ namespace Graph3D.Screens {
             button.Foreground = GetForeground(origType);
             button.FontScale = GetFontScale(origType) * 1.2f;
             button.Tag = origType;
-            button.Background = new Color(button.Background.R, button.Background.G, button.Background.B, 210);
+            button.Background = new Color(button.Background.R, button.Background.G, button.Background.B, (byte)210);
 
             if (row != null)
                 Grid.SetRow(gridRoot, button, row.Value);

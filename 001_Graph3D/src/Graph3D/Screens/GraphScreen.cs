@@ -3,7 +3,9 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using WPFLight.Animations;
 using WPFLight.Components;
+using xFunc.Maths.Renderer;
 using Color = Microsoft.Xna.Framework.Color;
+using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
 namespace Graph3D.Screens
 {

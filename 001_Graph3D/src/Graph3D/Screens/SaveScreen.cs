@@ -3,6 +3,7 @@ namespace Graph3D.Screens {
     using WPFLight;
     using WPFLight.Components;
     using xFunc.Maths;
+    using xFunc.Maths.Renderer;
 
     /// <summary>
     /// On-screen keyboard screen for entering a name: a text box on top and five rows of key

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Phone.Tasks;
+using xFunc.Maths.Renderer;
 
 namespace Graph3D.Views
 {

@@ -1,6 +1,7 @@
 using WPFLight.Components;
 using Graph3D.Resources;
 using Microsoft.Xna.Framework;
+using xFunc.Maths.Renderer;
 using Rectangle = WPFLight.Components.Rectangle;
 
 namespace Graph3D.Views
