@@ -8,7 +8,7 @@ public class ContentTests
 {
     // Loads every asset the code loads from the built Content folder, as the game does.
     [Fact]
-    public void EveryAssetLoadsAsTheCodeUsesIt()
+    public void EveryAssetLoadsAsTheCodeUsesIt() => GameThread.Run(() =>
     {
         using var game = new Game();
         new GraphicsDeviceManager(game);
@@ -36,5 +36,5 @@ public class ContentTests
             Assert.NotEmpty(model.Meshes);
             Assert.All(model.Meshes.SelectMany(m => m.Effects), e => Assert.IsType<BasicEffect>(e));
         }
-    }
+    });
 }

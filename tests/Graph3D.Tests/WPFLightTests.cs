@@ -234,12 +234,11 @@ public class WPFLightTests
     }
 }
 
-// Needs a GraphicsDevice: run under xvfb-run. Classes that create a Game share this collection so they never run at once.
-[Collection("Game")]
+// Needs a GraphicsDevice: run under xvfb-run, on the game thread.
 public class WPFLightDrawTests
 {
     [Fact]
-    public void DrawFillsWithAlphaSkipsHiddenAndClipsWithScissorTest()
+    public void DrawFillsWithAlphaSkipsHiddenAndClipsWithScissorTest() => GameThread.Run(() =>
     {
         using var game = new Game();
         new Microsoft.Xna.Framework.GraphicsDeviceManager(game);
@@ -270,5 +269,5 @@ public class WPFLightDrawTests
         Assert.Equal(Color.Black, At(350, 50));            // the part of the child outside its ScissorTest parent
         Assert.Equal(Color.Black, At(450, 50));
         Assert.Equal(Color.Black, At(650, 50));
-    }
+    });
 }
