@@ -1,7 +1,8 @@
 // Stands in for the device's touch screen: the left mouse button is one finger. MonoGame's DesktopGL turns no
 // mouse input into touches even with TouchPanel.EnableMouseTouchPoint set, so once per frame this reads the
 // mouse and hands a Pressed, Moved or Released touch to TouchPanel's own (internal) AddEvent, the call the other
-// MonoGame platforms make for their mouse. A touch starts only while the window is active.
+// MonoGame platforms make for their mouse, as a finger (each press gets a new touch id, as on the device).
+// A touch starts only while the window is active.
 using System;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
@@ -28,7 +29,7 @@ namespace Microsoft.Xna.Framework
             bool pressed = mouse.LeftButton == ButtonState.Pressed && (down || Game.IsActive);
             if (pressed || down)
             {
-                AddEvent(0, !down ? TouchLocationState.Pressed : pressed ? TouchLocationState.Moved : TouchLocationState.Released, mouse.Position.ToVector2(), true);
+                AddEvent(0, !down ? TouchLocationState.Pressed : pressed ? TouchLocationState.Moved : TouchLocationState.Released, mouse.Position.ToVector2(), false);
             }
             down = pressed;
         }
