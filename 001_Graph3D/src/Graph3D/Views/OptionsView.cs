@@ -679,10 +679,10 @@ namespace Graph3D.Views
         private void UpdateRangeX()
         {
             // Snaps the track value down to a whole step of 0.1 and turns it into a step index
-            // from 0 to 10. For example, 0.47 leaves a remainder of about 0.07, giving (0.47 -
-            // 0.07) / 0.1 = 4. The bar is then set to 0.4 and GetRange(4) gives 50, so the label
-            // reads "-/+ 50".
-            int range = (int)((this.trackBarRangeX.Value - (this.trackBarRangeX.Value % 0.1f)) / 0.1f);
+            // from 0 to 10 (the small addition keeps 0.7f, a float just under 0.7, on step 7).
+            // For example, 0.47 gives 4. The bar is then set to 0.4 and GetRange(4) gives 50, so
+            // the label reads "-/+ 50".
+            int range = (int)(this.trackBarRangeX.Value * 10 + 0.001f);
             // Writing the snapped value back makes the thumb jump to the step it stands for, so
             // the bar and the label always agree.
             this.trackBarRangeX.Value = range * 0.1f;
@@ -698,7 +698,7 @@ namespace Graph3D.Views
         {
             // Same step snapping as the X axis. A bar value of 0.63 gives step 6, which maps to a
             // range of 500.
-            int range = (int)((this.trackBarRangeY.Value - (this.trackBarRangeY.Value % 0.1f)) / 0.1f);
+            int range = (int)(this.trackBarRangeY.Value * 10 + 0.001f);
             this.trackBarRangeY.Value = range * 0.1f;
             int y = this.GetRange((int)range);
             this.lblRangeY.Text = "-/+ " + y.ToString("n0");
@@ -709,7 +709,7 @@ namespace Graph3D.Views
         {
             // Same step snapping as the X axis. This bar is disabled while auto Z ranging is on,
             // but it still holds the last stored range.
-            int range = (int)((this.trackBarRangeZ.Value - (this.trackBarRangeZ.Value % 0.1f)) / 0.1f);
+            int range = (int)(this.trackBarRangeZ.Value * 10 + 0.001f);
             this.trackBarRangeZ.Value = range * 0.1f;
             int z = this.GetRange((int)range);
             this.lblRangeZ.Text = "-/+ " + z.ToString("n0");
