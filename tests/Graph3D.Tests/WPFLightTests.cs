@@ -44,7 +44,7 @@ public class WPFLightTests
         // stars share 800 - 100 - 60 - 10 = 630 as 210 | 420; rows 60 | 170 | 170
         Assert.Equal((110f, 60f, 610f, 340f), Box(span));
         Assert.Equal((735f, 5f, 50f, 50f), Box(auto));
-        Assert.Equal((110f, 225f, 20f, 10f), Box(inner));
+        Assert.Equal((110f, 60f, 20f, 10f), Box(inner));    // stretched with a set height: at the top of its slot
 
         Grid.SetRowSpan(grid, span, 1);
         span.Invalidate();
@@ -52,7 +52,7 @@ public class WPFLightTests
 
         var plain = new Grid(null, null) { Width = 300, Height = 200 };   // no definitions: one star cell
         var child = new Rect(null, plain) { Margin = new Thickness(-10, 0, 0, 0) };
-        Assert.Equal((240f, 140f, 310f, 200f), Box(child));
+        Assert.Equal((-10f, 0f, 310f, 200f), Box(child));
     }
 
     [Fact]
@@ -63,13 +63,16 @@ public class WPFLightTests
         row(70);
         var second = row(30);
         var third = row(70);
-        Assert.Equal((305f, 85f, 190f, 30f), Box(second));
+        Assert.Equal((5f, 85f, 190f, 30f), Box(second));
         Assert.Equal(125f, third.GetAbsoluteTop());
 
         var horizontal = new StackPanel(null, null) { Orientation = Orientation.Horizontal, Width = 615, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(12) };
         foreach (var w in new[] { 115f, 145f })
             horizontal.Children.Add(new Rect(null, horizontal) { Width = w, Margin = new Thickness(5) });
         Assert.Equal((173f + 125f + 5f, 17f, 145f, 446f), Box((Control)horizontal.Children[1]));
+        horizontal.Width = float.NaN;                        // centred without a width: as wide as its children
+        horizontal.HorizontalAlignment = HorizontalAlignment.Center;
+        Assert.Equal((260f + 125f + 5f, 17f, 145f, 446f), Box((Control)horizontal.Children[1]));
     }
 
     [Fact]

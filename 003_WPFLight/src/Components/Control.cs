@@ -33,7 +33,7 @@ namespace WPFLight.Components
      */
     public class Control : DrawableGameComponent, IDrawable2D
     {
-        private static readonly RasterizerState ClipState = new RasterizerState { ScissorTestEnable = true, CullMode = CullMode.None };
+        private static RasterizerState clipState;
         private static Microsoft.Xna.Framework.Rectangle? clip;
         private static int layoutVersion;
 
@@ -185,8 +185,10 @@ namespace WPFLight.Components
             if (arrangedVersion == layoutVersion)
                 return arranged;
             var slot = Parent == null ? (0, 0, ScreenHelper.ORIGINAL_WIDTH, ScreenHelper.ORIGINAL_HEIGHT) : Parent.GetChildSlot(this);
-            var (x, w) = Place(slot.X, slot.W, width, left, margin.Left, margin.Right, (int)HorizontalAlignment);
-            var (y, h) = Place(slot.Y, slot.H, height, top, margin.Top, margin.Bottom, (int)VerticalAlignment);
+            var (x, w) = Place(slot.X, slot.W, float.IsNaN(width) && HorizontalAlignment != HorizontalAlignment.Stretch ? GetContentSize(false) : width,
+                left, margin.Left, margin.Right, (int)HorizontalAlignment);
+            var (y, h) = Place(slot.Y, slot.H, float.IsNaN(height) && VerticalAlignment != VerticalAlignment.Stretch ? GetContentSize(true) : height,
+                top, margin.Top, margin.Bottom, (int)VerticalAlignment);
             absoluteLeft = (Parent?.GetAbsoluteLeft() ?? 0) + x;
             absoluteTop = (Parent?.GetAbsoluteTop() ?? 0) + y;
             arranged = (x, y, w, h);
@@ -194,14 +196,20 @@ namespace WPFLight.Components
             return arranged;
         }
 
-        // align: 0 = Left/Top, 1 = Right/Bottom, otherwise centred.
+        /// <summary>
+        /// The size on an axis without Width/Height when the control is not stretched; NaN fills the slot.
+        /// </summary>
+        protected virtual float GetContentSize(bool vertical) => float.NaN;
+
+        // align: 0 = Left/Top, 1 = Right/Bottom, 2 = centred; 3 = Stretch, which with a set size starts at the margin
+        // (the mode buttons of the function screen sit side by side in one cell, apart by a left margin).
         private static (float, float) Place(float start, float available, float size, float position, float margin1, float margin2, int align)
         {
             if (!float.IsNaN(position))
                 return (position, float.IsNaN(size) ? Math.Max(0, available - position) : size);
             if (float.IsNaN(size))
                 return (start + margin1, Math.Max(0, available - margin1 - margin2));
-            if (align == 0)
+            if (align == 0 || align == 3)
                 return (start + margin1, size);
             if (align == 1)
                 return (start + available - margin2 - size, size);
@@ -298,8 +306,11 @@ namespace WPFLight.Components
         /// </summary>
         protected static void BeginBatch(SpriteBatch batch, Matrix transform)
         {
+            // A state binds to one graphics device: made anew when the device is another.
+            if (clipState == null || (clipState.GraphicsDevice != null && clipState.GraphicsDevice != batch.GraphicsDevice))
+                clipState = new RasterizerState { ScissorTestEnable = true, CullMode = CullMode.None };
             batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.None,
-                clip.HasValue ? ClipState : RasterizerState.CullNone, null, transform);
+                clip.HasValue ? clipState : RasterizerState.CullNone, null, transform);
         }
 
         protected static void FillRect(SpriteBatch batch, float x, float y, float width, float height, Color color)
