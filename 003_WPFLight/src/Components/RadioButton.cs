@@ -7,7 +7,7 @@ namespace WPFLight.Components
     using Microsoft.Xna.Framework.Graphics;
 
     /// <summary>
-    /// A check button that, once checked, unchecks the others of its GroupName; a tap checks it, or with
+    /// A check button that, once checked, unchecks the others of its GroupName in its game; a tap checks it, or with
     /// Uncheckable also unchecks it.
     /// </summary>
     public class RadioButton : CheckButton
@@ -43,7 +43,7 @@ namespace WPFLight.Components
                 List<RadioButton> group;
                 lock (All)
                     group = All.Select(r => r.TryGetTarget(out var b) ? b : null)
-                        .Where(b => b != null && b != this && b.GroupName == GroupName).ToList();
+                        .Where(b => b != null && b != this && b.Game == Game && b.GroupName == GroupName).ToList();
                 foreach (var other in group)
                     other.IsChecked = false;
             }
