@@ -343,19 +343,19 @@ namespace Graph3D
                 }
             }
 
-            // These are four upright panels, 10 by 10, at the corners x = -5 and 5, z = -5 and 5,
-            // spanning y from -10 to 10. Here l is the panel thickness and baseDistance is the
-            // panel size.
+            // These are the four upright edges of the box, at the corners x = -5 and 5, z = -5 and 5,
+            // spanning y from -10 to 10. Here l is the edge thickness and baseDistance is the
+            // distance between the corners.
             l = 0.04f;
             baseDistance = 10;
-            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2, (baseDistance / 2) + 5, -5), new Vector3(-l / 2 + baseDistance / 2, (baseDistance / 2) + 5, -5),
-                                  new Vector3(-l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, -5), new Vector3(-l / 2 + baseDistance / 2, (-baseDistance / 2) - 5, -5), planeColor));
-            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2, (baseDistance / 2) + 5, 5), new Vector3(-l / 2 + baseDistance / 2, (baseDistance / 2) + 5, 5),
-                                          new Vector3(-l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, 5), new Vector3(-l / 2 + baseDistance / 2, (-baseDistance / 2) - 5, 5), planeColor));
-            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, -5), new Vector3(-l / 2 + baseDistance / 2 + 10, (baseDistance / 2) + 5, -5),
-                                          new Vector3(-l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, -5), new Vector3(-l / 2 + baseDistance / 2 + 10, (-baseDistance / 2) - 5, -5), planeColor));
-            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, 5), new Vector3(-l / 2 + baseDistance / 2 + 10, (baseDistance / 2) + 5, 5),
-                                          new Vector3(-l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, 5), new Vector3(-l / 2 + baseDistance / 2 + 10, (-baseDistance / 2) - 5, 5), planeColor));
+            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2, (baseDistance / 2) + 5, -5), new Vector3(l / 2 - baseDistance / 2, (baseDistance / 2) + 5, -5),
+                                  new Vector3(-l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, -5), new Vector3(l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, -5), planeColor));
+            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2, (baseDistance / 2) + 5, 5), new Vector3(l / 2 - baseDistance / 2, (baseDistance / 2) + 5, 5),
+                                          new Vector3(-l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, 5), new Vector3(l / 2 - baseDistance / 2, (-baseDistance / 2) - 5, 5), planeColor));
+            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, -5), new Vector3(l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, -5),
+                                          new Vector3(-l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, -5), new Vector3(l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, -5), planeColor));
+            Components.Add(new Plane(this, new Vector3(-l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, 5), new Vector3(l / 2 - baseDistance / 2 + 10, (baseDistance / 2) + 5, 5),
+                                          new Vector3(-l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, 5), new Vector3(l / 2 - baseDistance / 2 + 10, (-baseDistance / 2) - 5, 5), planeColor));
 
             activeAnimation = new FloatAnimation(this, 0.100f, 1.0f, TimeSpan.FromSeconds(0.3f), false);
             Components.Add(activeAnimation);
