@@ -333,9 +333,11 @@ public class JobTests
     public void ControlsFadeWhenIdleAndReturnOnTouch() => Play(run =>
     {
         var g = run.Game;
+        run.Touch(TouchLocationState.Pressed, Empty);       // a touch restarts the idle timer, however long the start took
+        run.Touch(TouchLocationState.Released, Empty);
         var watch = System.Diagnostics.Stopwatch.StartNew();
         run.Until(() => !g.IsUserActive, 15);
-        Assert.True(watch.Elapsed.TotalSeconds > 6.5);       // not before 7 s of game time
+        Assert.True(watch.Elapsed.TotalSeconds > 6.5);       // not before 7 s after the touch
         run.Frames(12);
         Assert.Equal(0.1f, Get<FloatAnimation>(g, "inactiveAnimation").GetCurrentValue(), 3);
 
