@@ -157,6 +157,12 @@ public class JobTests
             Assert.Equal(value, double.Parse(Result(run).Text, System.Globalization.CultureInfo.InvariantCulture), 9);
             Ok(run);
         }
+
+        // a function made from a tree keeps its unit, in copies and when set back
+        var sin = new Function(new MathParser().Parse("sin(90)"), AngleMeasurement.Degree);
+        Assert.Equal(1, sin.Copy().Compute(), 9);
+        sin.AngleMeasurement = AngleMeasurement.Radian;
+        Assert.Equal(Math.Sin(90), sin.Compute(), 9);
     });
 
     [Fact]

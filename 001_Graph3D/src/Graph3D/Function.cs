@@ -189,6 +189,9 @@ namespace Graph3D
 			this.zFunction = fnZ.ToString ().Replace("π", "Pi");
 			this.zFuncExp = fnZ;
 
+			// set values
+			this.angleMeasurement = measurement;
+
 			// initialize parameter list
 			this.expressionParams.AngleMeasurement = measurement;
 		}
