@@ -140,7 +140,9 @@ public class JobTests
     public void CalculatorShowsValueTableAndAngleUnits() => Play(run =>
     {
         var screen = run.Screen<FunctionScreen>();
-        run.Keys("FUNCTION", "CALC", "AC", "2", "+", "3", "*", "4", "=");
+        // a formula last saved from g(x,y): the calculator still types into its one slot, f(x,y)
+        run.Keys("FUNCTION", "g(x,y)", "x", "=", "FUNCTION", "CALC", "CANCEL");
+        run.Keys("FUNCTION", "AC", "2", "+", "3", "*", "4", "=");
         Assert.Equal(AppMode.Calculate, screen.Mode);
         run.Until(() => Result(run).Text == "14");
         Ok(run);

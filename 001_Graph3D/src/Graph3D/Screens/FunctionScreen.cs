@@ -1173,6 +1173,10 @@ namespace Graph3D.Screens {
             {
                 radiofZ.IsChecked = true;
             }
+            // RefreshFunction and the reselection above undo the calculator layout, which has one
+            // cartesian slot, f(x,y), so it is applied once more.
+            if (Mode == AppMode.Calculate)
+                OnAppModeChanged();
         }
 
         public override void Hide()
@@ -2127,12 +2131,14 @@ namespace Graph3D.Screens {
                         c++;
                     }
                 }
-                // The grid's items are replaced from the worker thread rather than the UI thread.
-                dataGridResults.Items.Clear();
-                dataGridResults.Items.AddRange(list);
-                dataGridResults.Refresh();
                 return list.ToArray();
-            });
+            }).ContinueWith(task =>
+            {
+                // The grid's items are replaced on the UI thread, one table at a time.
+                dataGridResults.Items.Clear();
+                dataGridResults.Items.AddRange(task.Result);
+                dataGridResults.Refresh();
+            }, TaskScheduler.FromCurrentSynchronizationContext());
             #endregion
         }
 
