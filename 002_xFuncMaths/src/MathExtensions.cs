@@ -914,10 +914,10 @@ namespace xFunc.Maths {
             Vector2 logSize = Fonts.Math.MeasureString("log");
             Vector2 sR = exp.Right.Measure();
             Vector2 sL = exp.Left.Measure();
-            // The height is the radicand (Right) plus the lower half of the base (Left), because
-            // DrawLog places the base starting halfway down the radicand. The extra 8 matches the
+            // The height is the base (Left) plus the upper half of the argument (Right), because
+            // DrawLog places the base starting halfway down the argument. The extra 8 matches the
             // +8 offset used there.
-            return new Vector2(logSize.X + sR.X + sL.X + 5, sL.Y + sR.Y - sL.Y / 2 + 8);
+            return new Vector2(logSize.X + sR.X + sL.X + 5, sL.Y + sR.Y - sR.Y / 2 + 8);
         }
 
         /// <summary>

@@ -101,6 +101,10 @@ public class JobTests
         Assert.Equal(3 + y - 6 + (1 - Math.PI) * Math.E / 512, At(g.CurrentFunctionH), 9);
         Assert.NotEmpty(run.Graph('G').Current.Triangles);
         Assert.NotEmpty(run.Graph('H').Current.Triangles);
+        // a log is measured as tall as it is drawn: its base hangs from half the argument's height down
+        var log = new MathParser().Parse("log(1/2,8)").ToTextExpression().GetExpression(0);
+        Vector2 bottom = ((Log)log).Left.Measure(), top = ((Log)log).Right.Measure();
+        Assert.Equal(top.Y / 2 + 8 + bottom.Y, log.Measure().Y);
 
         var plotted = g.CurrentFunctionF;
         run.Keys("FUNCTION", "AC", "+", "=");
