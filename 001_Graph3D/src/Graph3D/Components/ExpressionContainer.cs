@@ -195,10 +195,10 @@ namespace Graph3D.Components {
         }
 
         public override void OnTouchUp(TouchLocation state) {
-            this.scrolling = false;
-
             if (!this.scrolling)
                 base.OnTouchUp(state);
+
+            this.scrolling = false;
         }
 
         public override void OnTouchMove(TouchLocation state) {
