@@ -251,11 +251,12 @@ namespace Graph3D
             this.renderTargetDefault = new RenderTarget2D(
                 this.GraphicsDevice, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
             // After a device reset the render target and device states are rebuilt and each graph
-            // is asked to reset. The target is unbound first, so the new one is never replacing a
-            // target that is still bound.
+            // is asked to reset. The old target is unbound and released first, so the new one is
+            // never replacing a target that is still bound or left holding its surface.
             this.GraphicsDevice.DeviceReset += (_, __) =>
             {
                 this.GraphicsDevice.SetRenderTarget(null);
+                this.renderTargetDefault.Dispose();
                 this.renderTargetDefault = new RenderTarget2D(
                     this.GraphicsDevice, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
                 this.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
@@ -1301,7 +1302,7 @@ namespace Graph3D
                 index++;
             }
 
-            Android.Graphics.Bitmap bitmap = Android.Graphics.Bitmap.CreateBitmap(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight, Android.Graphics.Bitmap.Config.Argb8888);
+            using Android.Graphics.Bitmap bitmap = Android.Graphics.Bitmap.CreateBitmap(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight, Android.Graphics.Bitmap.Config.Argb8888);
             bitmap.SetPixels(backBuffer32, 0, graphics.PreferredBackBufferWidth, 0, 0, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
 
             Java.IO.File dir = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures);
@@ -1310,7 +1311,6 @@ namespace Graph3D
             {
                 bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, fs);
             }
-            bitmap.Dispose();
         }
     }
 }
