@@ -312,7 +312,7 @@ namespace Graph3D
             float baseDistance = 0.04f;
             float l = 11;
             Color planeColor = new Color(1.0f, 1.0f, 1.0f, 0.3f);
-            // The floor and top outlines are drawn at y = -10, 0 and 10. At x = +/-5 they are
+            // The floor and top outlines are drawn at y = -10, 0 and 10. At z = +/-5 they are
             // lines along x, 11.5 long at y = 0 and 10 long at y = +/-10, and each line is a thin
             // quad 0.04 thick in y. The second loop draws lines along z at x = +/-5, using the
             // last length set.
@@ -478,9 +478,7 @@ namespace Graph3D
             {
                 GestureSample sample = TouchPanel.ReadGesture();
 
-                GestureType gestureType = sample.GestureType;
-
-                switch (gestureType)
+                switch (sample.GestureType)
                 {
                     // Pinch zoom divides the zoom factor by the ratio of the current finger
                     // distance to the previous one. Spreading the fingers from 100 to 125 px gives
@@ -545,14 +543,14 @@ namespace Graph3D
             if (touchCount == 1)
             {
                 touchLocation = WPFLight.ScreenHelper.Unproject(touchLocation);
-                var robs = from c in Components
-                           where c is Control
-                           where ((Control)c).Enabled && ((Control)c).Visible
-                           let cc = ((Control)c)
-                           where cc.Parent == null || (cc.Parent.Visible && cc.Parent.Enabled)
-                           select (Control)c;
+                var controls = from c in Components
+                               where c is Control
+                               where ((Control)c).Enabled && ((Control)c).Visible
+                               let control = ((Control)c)
+                               where control.Parent == null || (control.Parent.Visible && control.Parent.Enabled)
+                               select control;
 
-                foreach (var ctl in robs)
+                foreach (var ctl in controls)
                 {
                     if (ctl.HitTest(touchLocation.Position))
                     {
@@ -602,14 +600,14 @@ namespace Graph3D
                 }
                 else
                 {
-                    var robs = from c in Components
-                               where c is Control
-                               where ((Control)c).Enabled && ((Control)c).Visible
-                               let cc = ((Control)c)
-                               where cc.Parent == null || (cc.Parent.Visible && cc.Parent.Enabled)
-                               select (Control)c;
+                    var controls = from c in Components
+                                   where c is Control
+                                   where ((Control)c).Enabled && ((Control)c).Visible
+                                   let control = ((Control)c)
+                                   where control.Parent == null || (control.Parent.Visible && control.Parent.Enabled)
+                                   select control;
 
-                    foreach (var ctl in robs)
+                    foreach (var ctl in controls)
                     {
                         if (ctl.HitTest(touchLocation.Position))
                         {
@@ -628,14 +626,14 @@ namespace Graph3D
         {
             TouchLocation currentTouchLocation = WPFLight.ScreenHelper.Unproject(touchLocation);
             this.stopAutoRotation = false;
-            var robs = from c in Components
-                       where c is Control
-                       where ((Control)c).Enabled && ((Control)c).Visible
-                       let cc = ((Control)c)
-                       where cc.Parent == null || (cc.Parent.Visible && cc.Parent.Enabled)
-                       select (Control)c;
+            var controls = from c in Components
+                           where c is Control
+                           where ((Control)c).Enabled && ((Control)c).Visible
+                           let control = ((Control)c)
+                           where control.Parent == null || (control.Parent.Visible && control.Parent.Enabled)
+                           select control;
 
-            foreach (var ctl in robs)
+            foreach (var ctl in controls)
             {
                 if (ctl.HitTest(currentTouchLocation.Position))
                 {
@@ -722,13 +720,13 @@ namespace Graph3D
             // The angle about the vertical axis is the drag offset in units of 100 screen pixels
             // per radian, minus 0.1 radian for each second of auto rotation. Example: currentRotX
             // = 314 after 10 s of rotation gives 3.14 - 1.0 = 2.14 rad.
-            this.rotX = this.currentRotX / 100.0f - (float)(this.tmpRotX.TotalSeconds) * 0.1f;
+            this.rotX = this.currentRotX / 100.0f - (float)(this.autoRotationTime.TotalSeconds) * 0.1f;
             // Auto rotation time builds up only while rotation is running and no finger is
             // dragging the view, so the drag offset and the time term never work against each
             // other during a drag.
             if (this.RotationState == RotationState.Running && this.stopAutoRotation == false)
             {
-                this.tmpRotX += gameTime.ElapsedGameTime;
+                this.autoRotationTime += gameTime.ElapsedGameTime;
             }
 
             // The quaternions and the view matrix are rebuilt only when an angle or the zoom
@@ -859,7 +857,7 @@ namespace Graph3D
             // digits (minus sign not counted), the next tick is left blank so wide numbers do not
             // overlap. Each digit advances 110 model units, and negative numbers start 110 units
             // to the left so the minus sign sits before the digits.
-            string lastChar = null;
+            string lastLabel = null;
             for (int i = -5; i <= 5; i++)
             {
                 // Y ticks map the grid index 5 to -5 onto the graph's min to max Y, so the labels
@@ -867,14 +865,14 @@ namespace Graph3D
                 // 10 at i = -5.
                 float posV = Helper.MapRange(i, 5, -5, this.graphF.GetMinY(), this.graphF.GetMaxY());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
-                if (lastChar != null && lastChar.Replace("-", "").Length > 2)
+                if (lastLabel != null && lastLabel.Replace("-", "").Length > 2)
                 {
-                    lastChar = null;
+                    lastLabel = null;
                     continue;
                 }
                 // The cast truncates toward zero, so 2.7 is labelled 2 and -2.7 is labelled -2.
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -887,7 +885,7 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
 
 
@@ -898,18 +896,18 @@ namespace Graph3D
                             Matrix.CreateTranslation(-7.0f, 0.0f, 0.0f),
                             view, projection, CAPTION_COLOR, CaptionAlpha);
 
-            lastChar = null;
+            lastLabel = null;
             for (int i = -5; i <= 5; i++)
             {
                 float posV = Helper.MapRange(i, 5, -5, this.graphF.GetMinY(), this.graphF.GetMaxY());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
-                if (lastChar != null && lastChar.Replace("-", "").Length > 2)
+                if (lastLabel != null && lastLabel.Replace("-", "").Length > 2)
                 {
-                    lastChar = null;
+                    lastLabel = null;
                     continue;
                 }
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -922,7 +920,7 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
             texts['X'].Draw(world *
                             Matrix.CreateRotationX(this.currentRotY / 100.0f) *
@@ -931,18 +929,18 @@ namespace Graph3D
                             Matrix.CreateTranslation(0.0f, 0.0f, 7.0f),
                             view, projection, CAPTION_COLOR, CaptionAlpha);
 
-            lastChar = null;
+            lastLabel = null;
             for (int i = -5; i <= 5; i++)
             {
                 float posV = Helper.MapRange(i, -5, 5, this.graphF.GetMinX(), this.graphF.GetMaxX());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
-                if (lastChar != null && lastChar.Replace("-", "").Length > 2)
+                if (lastLabel != null && lastLabel.Replace("-", "").Length > 2)
                 {
-                    lastChar = null;
+                    lastLabel = null;
                     continue;
                 }
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -955,7 +953,7 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
             texts['X'].Draw(world *
                             Matrix.CreateRotationX(this.currentRotY / 100.0f) *
@@ -964,18 +962,18 @@ namespace Graph3D
                             Matrix.CreateTranslation(0.0f, 0.0f, -7.0f),
                             view, projection, CAPTION_COLOR, CaptionAlpha);
 
-            lastChar = null;
+            lastLabel = null;
             for (int i = -5; i <= 5; i++)
             {
                 float posV = Helper.MapRange(i, -5, 5, this.graphF.GetMinX(), this.graphF.GetMaxX());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
-                if (lastChar != null && lastChar.Replace("-", "").Length > 2)
+                if (lastLabel != null && lastLabel.Replace("-", "").Length > 2)
                 {
-                    lastChar = null;
+                    lastLabel = null;
                     continue;
                 }
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -988,7 +986,7 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
             texts['Z'].Draw(world *
                             Matrix.CreateRotationX(this.currentRotY / 100.0f) *
@@ -996,7 +994,7 @@ namespace Graph3D
                             Matrix.CreateScale(0.004f) *
                             Matrix.CreateTranslation(-8.0f, 0.0f, -6.0f),
                             view, projection, CAPTION_COLOR, CaptionAlpha);
-            lastChar = null;
+            lastLabel = null;
             // Z uses 21 ticks on the grid's -10 to 10 height and has no rule against wide labels,
             // only the repeat check.
             for (int i = -10; i <= 10; i++)
@@ -1004,7 +1002,7 @@ namespace Graph3D
                 float posV = Helper.MapRange(i, -10, 10, this.graphF.GetMinZ(), this.graphF.GetMaxZ());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -1017,7 +1015,7 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
 
             texts['Z'].Draw(world *
@@ -1026,13 +1024,13 @@ namespace Graph3D
                             Matrix.CreateScale(0.004f) *
                             Matrix.CreateTranslation(8.0f, 0.0f, 6.0f),
                             view, projection, CAPTION_COLOR, CaptionAlpha);
-            lastChar = null;
+            lastLabel = null;
             for (int i = -10; i <= 10; i++)
             {
                 float posV = Helper.MapRange(i, -10, 10, this.graphF.GetMinZ(), this.graphF.GetMaxZ());
                 if (float.IsNaN(posV) || float.IsInfinity(posV)) continue;
                 string word = ((int)posV).ToString();
-                if (word == lastChar) continue;
+                if (word == lastLabel) continue;
                 int x = posV < 0.00f ? -110 : 0;
                 foreach (var c in word)
                 {
@@ -1045,13 +1043,13 @@ namespace Graph3D
                                   view, projection, CAPTION_COLOR, CaptionAlpha);
                     x += 110;
                 }
-                lastChar = word;
+                lastLabel = word;
             }
         }
 
         float mouseStartX = 0, mouseStartY = 0;
         float currentRotX = 0, currentRotY = 0;
-        TimeSpan tmpRotX = TimeSpan.Zero;
+        TimeSpan autoRotationTime = TimeSpan.Zero;
         float rotX = 0;
         Quaternion rotateX;
         Quaternion rotateY;
@@ -1096,7 +1094,7 @@ namespace Graph3D
         }
 
         /// <summary>
-        /// Only Simple functions are given to graph G. A non-Simple, non-null function leaves the
+        /// Only Cartesian functions are given to graph G. A non-Cartesian, non-null function leaves the
         /// old surface in the graph.
         /// </summary>
         private void OnCurrentFunctionGChanged()
@@ -1119,7 +1117,7 @@ namespace Graph3D
         }
 
         /// <summary>
-        /// Only Simple functions are given to graph H. A non-Simple, non-null function leaves the
+        /// Only Cartesian functions are given to graph H. A non-Cartesian, non-null function leaves the
         /// old surface in the graph.
         /// </summary>
         private void OnCurrentFunctionHChanged()
@@ -1294,10 +1292,10 @@ namespace Graph3D
             foreach (Color c in backBuffer)
             {
                 int color32 = 0;
-                color32 |= ((int)c.A) << 24;
-                color32 |= ((int)c.R) << 16;
-                color32 |= ((int)c.G) << 8;
-                color32 |= ((int)c.B);
+                color32 |= c.A << 24;
+                color32 |= c.R << 16;
+                color32 |= c.G << 8;
+                color32 |= c.B;
                 backBuffer32[index] = color32;
                 index++;
             }
