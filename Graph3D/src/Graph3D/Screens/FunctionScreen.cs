@@ -135,7 +135,7 @@ namespace Graph3D.Screens {
         private Grid gridMode;
         private StackPanel stackOptions;
         private Label lblResult;
-        private AngleMeasurement mode;
+        private AngleMeasurement angleMeasurement;
         private FunctionType type;
         private Button cmdVariableX;
         private Button cmdVariableY;
@@ -224,12 +224,12 @@ namespace Graph3D.Screens {
 
         public AngleMeasurement AngleMeasurement
         {
-            get { return mode; }
+            get { return angleMeasurement; }
             set
             {
-                if (mode != value)
+                if (angleMeasurement != value)
                 {
-                    mode = value;
+                    angleMeasurement = value;
                     OnAngleMeasurementChanged();
                 }
             }
@@ -329,7 +329,7 @@ namespace Graph3D.Screens {
             radioModeVisualize.Style = styleXOR;
             // Both mode radios write Mode on any change, so unchecking one and checking the other
             // lands on the same value. The setter ignores repeats.
-            radioModeVisualize.CheckedChanged += (param0, param1) => Mode = radioModeVisualize.IsChecked ? AppMode.Visualize : AppMode.Calculate;
+            radioModeVisualize.CheckedChanged += (sender, e) => Mode = radioModeVisualize.IsChecked ? AppMode.Visualize : AppMode.Calculate;
             Grid.SetColumn(gridMode, radioModeVisualize, 0);
             Grid.SetColumnSpan(gridMode, radioModeVisualize, 2);
             gridMode.Children.Add(radioModeVisualize);
@@ -349,7 +349,7 @@ namespace Graph3D.Screens {
             // margin.
             radioModeCalculate.Margin = new Thickness(120, THICKNESS.Top, 0, THICKNESS.Right);
             radioModeCalculate.Width = 110f;
-            radioModeCalculate.CheckedChanged += (param0, param1) => Mode = radioModeCalculate.IsChecked ? AppMode.Calculate : AppMode.Visualize;
+            radioModeCalculate.CheckedChanged += (sender, e) => Mode = radioModeCalculate.IsChecked ? AppMode.Calculate : AppMode.Visualize;
             Grid.SetColumn(gridMode, radioModeCalculate, 0);
             Grid.SetColumnSpan(gridMode, radioModeCalculate, 2);
             gridMode.Children.Add(radioModeCalculate);
@@ -367,7 +367,7 @@ namespace Graph3D.Screens {
             radioCalcModeDEG.Margin = new Thickness(22, 5, 5, 5);
             // Only the newly checked radio sets the angle unit. The unchecked one raises the event
             // too but is ignored.
-            radioCalcModeDEG.CheckedChanged += (param0, param1) =>
+            radioCalcModeDEG.CheckedChanged += (sender, e) =>
             {
                 if (radioCalcModeDEG.IsChecked) AngleMeasurement = AngleMeasurement.Degree;
             };
@@ -386,7 +386,7 @@ namespace Graph3D.Screens {
             radioCalcModeRAD.CheckedForeground = Color.White;
             radioCalcModeRAD.BorderThickness = new Thickness();
             radioCalcModeRAD.Margin = new Thickness(5f);
-            radioCalcModeRAD.CheckedChanged += (param0, param1) =>
+            radioCalcModeRAD.CheckedChanged += (sender, e) =>
             {
                 if (radioCalcModeRAD.IsChecked) AngleMeasurement = AngleMeasurement.Radian;
             };
@@ -404,7 +404,7 @@ namespace Graph3D.Screens {
             radioCalcModeGRA.CheckedForeground = Color.White;
             radioCalcModeGRA.BorderThickness = new Thickness();
             radioCalcModeGRA.Margin = new Thickness(5f);
-            radioCalcModeGRA.CheckedChanged += (param0, param1) =>
+            radioCalcModeGRA.CheckedChanged += (sender, e) =>
             {
                 if (radioCalcModeGRA.IsChecked) AngleMeasurement = AngleMeasurement.Gradian;
             };
@@ -425,7 +425,7 @@ namespace Graph3D.Screens {
             chkOptions.BorderThickness = new Thickness();
             chkOptions.Margin = new Thickness(5, 5, 2, 5);
             chkOptions.Style = styleToggle;
-            chkOptions.CheckedChanged += (param0, param1) => SetOptionsVisibility(chkOptions.IsChecked);
+            chkOptions.CheckedChanged += (sender, e) => SetOptionsVisibility(chkOptions.IsChecked);
             Grid.SetColumn(gridMode, chkOptions, 9);
             Grid.SetColumnSpan(gridMode, chkOptions, 2);
             gridMode.Children.Add(chkOptions);
@@ -565,7 +565,7 @@ namespace Graph3D.Screens {
             cmdCancel.BorderThickness = new Thickness(0f);
             // Leaves without saving. Edits stay in the text expressions until the next Show
             // rebuilds them from the stored functions.
-            cmdCancel.Click += (param0, param1) => Graph3DGame.Current.Show<GraphScreen>();
+            cmdCancel.Click += (sender, e) => Graph3DGame.Current.Show<GraphScreen>();
 
             Grid.SetRow(gridRoot, cmdCancel, 2);
             Grid.SetColumn(gridRoot, cmdCancel, 9);
@@ -644,7 +644,7 @@ namespace Graph3D.Screens {
             cmdOK.FontScale = MODE_FONT_SCALE;
             cmdOK.Background = new Color(1f, 1f, 1f, 0.8f);
             cmdOK.Foreground = Color.Black;
-            cmdOK.Click += (param0, param1) => HideTrialInfo();
+            cmdOK.Click += (sender, e) => HideTrialInfo();
             rcTrialBackground.Children.Add(cmdOK);
 
             var cmdPlayStore = new Button(game, rcTrialBackground, Fonts.Large);
@@ -659,7 +659,7 @@ namespace Graph3D.Screens {
             cmdPlayStore.Foreground = Color.Black;
             // Any failure to open the store page is swallowed, and the trial panel then stays
             // visible.
-            cmdPlayStore.Click += (param0, param1) => {
+            cmdPlayStore.Click += (sender, e) => {
                 try
                 {
                     var marketplaceDetailTask = new MarketplaceDetailTask();
@@ -704,7 +704,7 @@ namespace Graph3D.Screens {
             cmdHideResults.Visible = true;
             cmdHideResults.FontScale = FUNCTION_FONT_SCALE;
             cmdHideResults.BorderThickness = new Thickness();
-            cmdHideResults.Click += (param0, param1) => HideResults();
+            cmdHideResults.Click += (sender, e) => HideResults();
             gridResults.Children.Add(cmdHideResults);
 
             dataGridResults = new DataGrid(game, gridResults, Fonts.Large);
@@ -940,7 +940,7 @@ namespace Graph3D.Screens {
                 AddButton(nr, null, null, ButtonType.Number, false, null, row, column + 8);
                 column++;
 
-                if (column == 3)
+                if (column == NUMBER_COLUMN_SIZE)
                 {
                     column = 0;
                     row++;
@@ -966,23 +966,23 @@ namespace Graph3D.Screens {
             AddButton("AC", null, null, ButtonType.Calculator, false, null, 4, 5);
             #endregion
             #region Shift btn
-            var shiftRadioBtn = new CheckButton(this.Game, this.gridRoot, Fonts.Large);
-            shiftRadioBtn.Text = "2nd";
-            shiftRadioBtn.VerticalAlignment = WPFLight.Components.VerticalAlignment.Stretch;
-            shiftRadioBtn.HorizontalAlignment = HorizontalAlignment.Stretch;
-            shiftRadioBtn.Margin = THICKNESS;
-            shiftRadioBtn.BorderThickness = new Thickness(0f);
-            shiftRadioBtn.Background = new Color(0.3f, 0.3f, 0.3f);
-            shiftRadioBtn.Foreground = Color.White;
-            shiftRadioBtn.CheckedBackground = new Color(0, 162, 232);
-            shiftRadioBtn.CheckedForeground = Color.White;
-            shiftRadioBtn.CheckedChanged += (s, e) => Shift = shiftRadioBtn.IsChecked;
-            shiftRadioBtn.FontScale = FUNCTION_FONT_SCALE;
+            var toggleShift = new CheckButton(this.Game, this.gridRoot, Fonts.Large);
+            toggleShift.Text = "2nd";
+            toggleShift.VerticalAlignment = WPFLight.Components.VerticalAlignment.Stretch;
+            toggleShift.HorizontalAlignment = HorizontalAlignment.Stretch;
+            toggleShift.Margin = THICKNESS;
+            toggleShift.BorderThickness = new Thickness(0f);
+            toggleShift.Background = new Color(0.3f, 0.3f, 0.3f);
+            toggleShift.Foreground = Color.White;
+            toggleShift.CheckedBackground = new Color(0, 162, 232);
+            toggleShift.CheckedForeground = Color.White;
+            toggleShift.CheckedChanged += (s, e) => Shift = toggleShift.IsChecked;
+            toggleShift.FontScale = FUNCTION_FONT_SCALE;
 
-            Grid.SetRow(gridRoot, shiftRadioBtn, 5);
-            Grid.SetColumn(gridRoot, shiftRadioBtn, 0);
+            Grid.SetRow(gridRoot, toggleShift, 5);
+            Grid.SetColumn(gridRoot, toggleShift, 0);
 
-            gridRoot.Children.Add(shiftRadioBtn);
+            gridRoot.Children.Add(toggleShift);
 
             #endregion
         }
@@ -1313,7 +1313,7 @@ namespace Graph3D.Screens {
             button.Text = title;
             button.Exponent = exponent;
             button.InputText = inputText;
-            button.Margin = new Thickness(2);
+            button.Margin = THICKNESS;
             button.Background = GetBackground(origType);
             button.Foreground = GetForeground(origType);
             button.FontScale = GetFontScale(origType);
@@ -1329,18 +1329,18 @@ namespace Graph3D.Screens {
             if (columnSpan != null)
                 Grid.SetColumnSpan(gridRoot, button, columnSpan.Value);
 
-            var btnto = button as RadioButton;
-            if (btnto != null)
+            var radioButton = button as RadioButton;
+            if (radioButton != null)
             {
-                btnto.CheckedBackground = GetCheckedBackground(origType);
-                btnto.CheckedForeground = GetCheckedForeground(origType);
-                btnto.CheckedChanged += OnCheckedChanged;
+                radioButton.CheckedBackground = GetCheckedBackground(origType);
+                radioButton.CheckedForeground = GetCheckedForeground(origType);
+                radioButton.CheckedChanged += OnCheckedChanged;
             }
 
             button.Alpha = 1f;
             button.BorderThickness = new Thickness();
             button.HasInterval = hasInterval;
-            button.Click += new EventHandler(OnClick);
+            button.Click += OnClick;
 
             buttonIndexes.Remove(index);
             index = new Tuple<ButtonType, bool?, byte>(type, shift, (byte)(index.Item3 + 1));
@@ -1392,7 +1392,7 @@ namespace Graph3D.Screens {
             button.Text = c.ToString();
             button.Exponent = exponent;
             button.InputText = inputText;
-            button.Margin = new Thickness(2);
+            button.Margin = THICKNESS;
             button.Background = GetBackground(origType);
             button.Foreground = GetForeground(origType);
             button.FontScale = GetFontScale(origType) * 1.2f;
@@ -1404,18 +1404,18 @@ namespace Graph3D.Screens {
             if (column != null)
                 Grid.SetColumn(gridRoot, button, column.Value);
 
-            var btnto = button as RadioButton;
-            if (btnto != null)
+            var radioButton = button as RadioButton;
+            if (radioButton != null)
             {
-                btnto.CheckedBackground = GetCheckedBackground(origType);
-                btnto.CheckedForeground = GetCheckedForeground(origType);
-                btnto.CheckedChanged += OnCheckedChanged;
+                radioButton.CheckedBackground = GetCheckedBackground(origType);
+                radioButton.CheckedForeground = GetCheckedForeground(origType);
+                radioButton.CheckedChanged += OnCheckedChanged;
             }
 
             button.Alpha = 1f;
             button.BorderThickness = new Thickness();
             button.HasInterval = hasInterval;
-            button.Click += new EventHandler(OnClick);
+            button.Click += OnClick;
 
             buttonIndexes.Remove(index);
             index = new Tuple<ButtonType, bool?, byte>(type, shift, (byte)(index.Item3 + 1));
@@ -1597,7 +1597,7 @@ namespace Graph3D.Screens {
             if (valid)
             {
                 // The angle unit is persisted only when the input is valid.
-                Settings.Current.AngleMeasurement = mode;
+                Settings.Current.AngleMeasurement = angleMeasurement;
 
                 if (type == FunctionType.Spherical)
                 {
@@ -1615,7 +1615,7 @@ namespace Graph3D.Screens {
                     }
                     // A spherical or parametric surface is stored as one function built from all
                     // three slots, so the G and H graph slots are cleared.
-                    FunctionF = Function.CreateSpherical(textExpressionX.ToString(), textExpressionY.ToString(), textExpressionZ.ToString(), mode);
+                    FunctionF = Function.CreateSpherical(textExpressionX.ToString(), textExpressionY.ToString(), textExpressionZ.ToString(), angleMeasurement);
                     Graph3DGame.Current.CurrentFunctionF = FunctionF;
                     Graph3DGame.Current.CurrentFunctionG = null;
                     Graph3DGame.Current.CurrentFunctionH = null;
@@ -1635,7 +1635,7 @@ namespace Graph3D.Screens {
                     {
                         lastSelectedFunction = SelectedFunction.Z;
                     }
-                    FunctionF = new Function(textExpressionX.ToString(), textExpressionY.ToString(), textExpressionZ.ToString(), mode);
+                    FunctionF = new Function(textExpressionX.ToString(), textExpressionY.ToString(), textExpressionZ.ToString(), angleMeasurement);
                     Graph3DGame.Current.CurrentFunctionF = FunctionF;
                     Graph3DGame.Current.CurrentFunctionG = null;
                     Graph3DGame.Current.CurrentFunctionH = null;
@@ -1646,7 +1646,7 @@ namespace Graph3D.Screens {
                     if (!textExpressionX.IsEmpty())
                     {
                         // Cartesian functions use the AngleMeasurement property, which is the same
-                        // value as mode.
+                        // value as angleMeasurement.
                         FunctionF = new Function(textExpressionX.ToString(), AngleMeasurement);
                     }
                     else
@@ -1690,14 +1690,14 @@ namespace Graph3D.Screens {
                             // context so ShowResult can touch controls. A faulted task is dropped
                             // silently, so a failed computation shows nothing.
                             Task.Factory.StartNew<double>(() => FunctionF.Compute()).
-                                ContinueWith(new Action<Task<double>>((task) =>
+                                ContinueWith((task) =>
                                 {
                                     if (!task.IsFaulted && task.Exception == null
                                         && task.IsCompleted)
                                     {
                                         ShowResult(task.Result);
                                     }
-                                }), TaskScheduler.FromCurrentSynchronizationContext());
+                                }, TaskScheduler.FromCurrentSynchronizationContext());
                         }
                     }
                     else
@@ -1898,7 +1898,6 @@ namespace Graph3D.Screens {
         /// </summary>
         private static TextExpression TryParseOrEmpty(string function)
         {
-            TextExpression tb = null;
             try
             {
                 MathParser parser = new MathParser();
@@ -1906,9 +1905,8 @@ namespace Graph3D.Screens {
             }
             catch
             {
-                tb = new TextExpression();
+                return new TextExpression();
             }
-            return tb;
         }
 
         /// <summary>
@@ -2189,7 +2187,7 @@ namespace Graph3D.Screens {
                 e.Item.Cells[1] = FormatNumber(e.Item.Y, 2, 7);
                 // Z is computed at row-load time from the current FunctionF. If FunctionF is
                 // replaced before rows load, they show values of the new formula. Any exception
-                // leaves the cells empty.
+                // leaves the Z cell empty.
                 e.Item.Cells[2] = FormatNumber(FunctionF.Compute(e.Item.X, e.Item.Y), 3, 14);
             }
             catch { }
