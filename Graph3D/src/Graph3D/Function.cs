@@ -23,8 +23,8 @@ namespace Graph3D
 		private IMathExpression yFuncOriginExp;
 		private IMathExpression zFuncOriginExp;
 		private ExpressionParameters expressionParams;
-		private MathParameter paramX;
-		private MathParameter paramY;
+		private MathParameter paramU;
+		private MathParameter paramV;
 		private static MathParser parser;
 		private AngleMeasurement angleMeasurement;
 
@@ -42,21 +42,21 @@ namespace Graph3D
 			this.angleMeasurement = AngleMeasurement.Radian;
 
 			// initialize parameters
-			paramX = new MathParameter ("u", 0);
-			paramY = new MathParameter ("v", 0);
+			paramU = new MathParameter ("u", 0);
+			paramV = new MathParameter ("v", 0);
 
 			// initialize parameter list
 			expressionParams = new ExpressionParameters (angleMeasurement);
 
-			// The parameters are registered by reference, so later assignments to paramX.Value and
-			// paramY.Value are seen by every Calculate call on expressionParams without re-adding
+			// The parameters are registered by reference, so later assignments to paramU.Value and
+			// paramV.Value are seen by every Calculate call on expressionParams without re-adding
 			// them.
-			expressionParams.Parameters.Add (paramX);
-			expressionParams.Parameters.Add (paramY);
+			expressionParams.Parameters.Add (paramU);
+			expressionParams.Parameters.Add (paramV);
 		}
 
 		/// <summary>
-		/// Generates a new shere function
+		/// Generates a new sphere function
 		/// </summary>
 		/// <param name="fnRadius">Fn radius.</param>
 		/// <param name="fnPhi">Fn phi.</param>
@@ -141,7 +141,7 @@ namespace Graph3D
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Graph3D.Function"/> class.
 		/// </summary>
-		/// <param name="fnZ">Inpit function for Z-Axis.</param>
+		/// <param name="fnZ">Input function for Z-Axis.</param>
 		/// <param name="measurement">Measurement of angles.</param>
 		public Function (string fnZ, AngleMeasurement measurement) : this ()
 		{
@@ -266,19 +266,19 @@ namespace Graph3D
 			}
 		}
 
-		private static string ConvertToRadius (string fnX, string fnY, string fnZ)
+		private static string ConvertSphericalToX (string fnRadius, string fnPhi, string fnTheta)
 		{
-			return "(" + fnX + ")*sin(" + fnZ + ")*cos(" + fnY + ")";
+			return "(" + fnRadius + ")*sin(" + fnTheta + ")*cos(" + fnPhi + ")";
 		}
 
-		private static string ConvertToPhi (string fnX, string fnY, string fnZ)
+		private static string ConvertSphericalToY (string fnRadius, string fnPhi, string fnTheta)
 		{
-			return "(" + fnX + ")*sin(" + fnZ + ")*sin(" + fnY + ")";
+			return "(" + fnRadius + ")*sin(" + fnTheta + ")*sin(" + fnPhi + ")";
 		}
 
-		private static string ConvertToTheta (string fnX, string fnY, string fnZ)
+		private static string ConvertSphericalToZ (string fnRadius, string fnPhi, string fnTheta)
 		{
-			return "(" + fnX + ")*cos(" + fnZ + ")";
+			return "(" + fnRadius + ")*cos(" + fnTheta + ")";
 		}
 
 		/// <summary>
@@ -293,25 +293,25 @@ namespace Graph3D
 				throw new System.InvalidOperationException ("Keine X-Funktion definiert");
 
 			// Constructors normally parse eagerly, so this branch runs only after xFuncExp was
-			// left null, for example by the Cartesian constructors; for a spherical function it
+			// left null, for example when XmlSerializer loads it; for a spherical function it
 			// rebuilds the combined radius/phi/theta expression instead of parsing the raw radius.
 			if (this.xFuncExp == null) {
 				if (this.FnType == FunctionType.Spherical)
-					this.xFuncExp = parser.Parse (Function.ConvertToRadius (this.xFunction, this.yFunction, this.zFunction));
+					this.xFuncExp = parser.Parse (Function.ConvertSphericalToX (this.xFunction, this.yFunction, this.zFunction));
 				else
 					this.xFuncExp = parser.Parse (this.xFunction);
 			}
 			
 			// The parameters are shared instance state and X is not locked, so concurrent calls on
 			// the same instance can see each other's u and v.
-			this.paramX.Value = u;
-			this.paramY.Value = v;
+			this.paramU.Value = u;
+			this.paramV.Value = v;
 
 			return (float)this.xFuncExp.Calculate (this.expressionParams);
 		}
 
 		/// <summary>
-		/// Calculates the y for the givn values.
+		/// Calculates the y for the given values.
 		/// </summary>
 		/// <returns>The y.</returns>
 		/// <param name="u">U.</param>
@@ -323,13 +323,13 @@ namespace Graph3D
 
 			if (this.yFuncExp == null) {
 				if (this.FnType == FunctionType.Spherical)
-					this.yFuncExp = parser.Parse (Function.ConvertToPhi (this.xFunction, this.yFunction, this.zFunction));
+					this.yFuncExp = parser.Parse (Function.ConvertSphericalToY (this.xFunction, this.yFunction, this.zFunction));
 				else
 					this.yFuncExp = parser.Parse (this.yFunction);
 			}
 			
-			this.paramX.Value = u;
-			this.paramY.Value = v;
+			this.paramU.Value = u;
+			this.paramV.Value = v;
 
 			return (float)this.yFuncExp.Calculate (this.expressionParams);
 		}
@@ -346,8 +346,8 @@ namespace Graph3D
 				throw new System.InvalidOperationException ("Keine Z-Funktion definiert");
 
 			// Unlike Compute, this path sets the shared parameters outside the lock.
-			this.paramX.Value = u;
-			this.paramY.Value = v;
+			this.paramU.Value = u;
+			this.paramV.Value = v;
 			
 			return (float)this.GetZExpression ().Calculate (this.expressionParams);
 		}
@@ -362,7 +362,7 @@ namespace Graph3D
 		}
 
 		/// <summary>
-		/// Retruns the X-Function as string.
+		/// Returns the X-Function as string.
 		/// </summary>
 		/// <returns>The x fn string.</returns>
 		public string GetXFnString ()
@@ -376,7 +376,7 @@ namespace Graph3D
 		}
 
 		/// <summary>
-		/// Retruns the Y-Function as string.
+		/// Returns the Y-Function as string.
 		/// </summary>
 		/// <returns>The y fn string.</returns>
 		public string GetYFnString ()
@@ -389,7 +389,7 @@ namespace Graph3D
 		}
 
 		/// <summary>
-		/// Retruns the Z-Function as string.
+		/// Returns the Z-Function as string.
 		/// </summary>
 		/// <returns>The z fn string.</returns>
 		public string GetZFnString ()
@@ -500,7 +500,7 @@ namespace Graph3D
 		/// <summary>
 		/// A perfect function.
 		/// </summary>
-		/// <value>The DN.</value>
+		/// <value>The DNA.</value>
 		public static Function DNA {
 			get {
 				return new Function ("cos(u)*sin(v)*3", "sin(u)*sin(v)*3", "u", AngleMeasurement.Radian) { Name = "DNA" };
@@ -646,7 +646,7 @@ namespace Graph3D
 		}
 
 		/// <summary>
-		/// Computes all z values within the speciefied region.
+		/// Computes all z values within the specified region.
 		/// </summary>
 		/// <returns>Array of all calculated Z values.</returns>
 		/// <param name="fromX">Start X.</param>
@@ -658,11 +658,11 @@ namespace Graph3D
 		public double[] ComputeRange (double fromX, double toX, double stepX,
 		                              double fromY, double toY, double stepY)
 		{
-			// exchange x values if neccessary (toX needs to be >= fromX)
+			// exchange x values if necessary (toX needs to be >= fromX)
 			if (fromX > toX) {
 				Helper.Swap (ref fromX, ref toX);
 			}
-			// exchange y values if neccessary (toY needs to be >= fromY)
+			// exchange y values if necessary (toY needs to be >= fromY)
 			if (fromY > toY) {
 				Helper.Swap (ref fromY, ref toY);
 			}
@@ -678,7 +678,7 @@ namespace Graph3D
 		}
 
 		/// <summary>
-		/// Computes all z values within the speciefied region.
+		/// Computes all z values within the specified region.
 		/// </summary>
 		/// <returns>Array of all calculated Z values.</returns>
 		/// <param name="fromX">Start X.</param>
@@ -710,7 +710,7 @@ namespace Graph3D
 				// For spherical functions the z component is cos(theta) times the radius, built
 				// from the stored radius, phi and theta strings.
 				if (this.FnType == FunctionType.Spherical)
-					this.zFuncExp = parser.Parse (Function.ConvertToTheta (xFunction, yFunction, zFunction));
+					this.zFuncExp = parser.Parse (Function.ConvertSphericalToZ (xFunction, yFunction, zFunction));
 				else
 					this.zFuncExp = parser.Parse (zFunction);
 			}
