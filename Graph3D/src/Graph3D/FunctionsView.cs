@@ -57,7 +57,7 @@ namespace Graph3D
 			// Left margins 10, 135 and 265 put DEL, CANCEL and LOAD side by side along the bottom
 			// edge.
 			cmdLoad.Margin = new Thickness(265, 10, 10, 30);
-			cmdLoad.Click += (param0, param1) =>
+			cmdLoad.Click += (s, e) =>
 			{
                 // All three slots are cleared, so only the chosen function is plotted after
                 // loading.
@@ -85,7 +85,7 @@ namespace Graph3D
 
 			cmdCancel.Margin = new Thickness(135, 10, 10, 30);
 			cmdCancel.Enabled = true;
-			cmdCancel.Click += (param0, param1) =>
+			cmdCancel.Click += (s, e) =>
 			{
 				((Screens.GraphScreen)Parent).HideFunctions();
 			};
@@ -103,7 +103,7 @@ namespace Graph3D
 			cmdRemove.Margin = new Thickness(10, 10, 10, 30);
 			cmdRemove.VerticalAlignment = VerticalAlignment.Bottom;
 			cmdRemove.HorizontalAlignment = HorizontalAlignment.Left;
-			cmdRemove.Click += (param0, param1) =>
+			cmdRemove.Click += (s, e) =>
 			{
 				string name = listBox.SelectedItem;
 				//remove selected function

@@ -34,9 +34,9 @@ namespace Graph3D.Resources {
             DefaultButtonStyle["FontScale"] = 0.36f;
             // Multiplying a Color scales all four channels including alpha, so Gray * 0.8 is gray
             // at 80% opacity.
-            DefaultButtonStyle["Background"] = (Color)Color.Gray * 0.8f;
+            DefaultButtonStyle["Background"] = Color.Gray * 0.8f;
             DefaultButtonStyle["Foreground"] = Color.White;
-            DefaultButtonStyle["Margin"] = new Thickness(2);
+            DefaultButtonStyle["Margin"] = THICKNESS;
             DefaultButtonStyle["Alpha"] = 1f;
 
             // Toggle style: derives from DefaultButtonStyle and adds a lighter background and dark
@@ -44,14 +44,14 @@ namespace Graph3D.Resources {
             DefaultToggleStyle = new Style(DefaultButtonStyle);
             DefaultToggleStyle["BorderThickness"] = new Thickness(0);
             var def = new Trigger("IsChecked", true);
-            def["Background"] = (Color)(new Color(0.7f, 0.7f, 0.7f)) * 0.8f;
+            def["Background"] = new Color(0.7f, 0.7f, 0.7f) * 0.8f;
             def["Foreground"] = new Color(0.2f, 0.2f, 0.2f);
             DefaultToggleStyle.Triggers.Add(def);
 
             // GetTrigger reaches the IsChecked trigger inherited from DefaultToggleStyle, and this
             // overrides only its background and foreground.
             RangeToggleStyle = new Style(DefaultToggleStyle);
-            RangeToggleStyle.GetTrigger("IsChecked", true)["Background"] = (Color)Color.OrangeRed * 0.8f;
+            RangeToggleStyle.GetTrigger("IsChecked", true)["Background"] = Color.OrangeRed * 0.8f;
             RangeToggleStyle.GetTrigger("IsChecked", true)["Foreground"] = Color.White;
 
             ModeStyle = new Style();
@@ -68,13 +68,13 @@ namespace Graph3D.Resources {
             ModeStyle["IsChecked", true]["BorderThickness"] = new Thickness(0, 2, 0, 0);
 
             ToggleGreenStyle = new Style();
-            ToggleGreenStyle["Background"] = (Color)Color.White * 0.45f;
-            ToggleGreenStyle["BorderColor"] = (Color)Color.White * 0.65f;
+            ToggleGreenStyle["Background"] = Color.White * 0.45f;
+            ToggleGreenStyle["BorderColor"] = Color.White * 0.65f;
             ToggleGreenStyle["Foreground"] = Color.White;
             ToggleGreenStyle["Margin"] = THICKNESS;
             ToggleGreenStyle["BorderThickness"] = new Thickness(1);
-            ToggleGreenStyle["IsChecked", true]["Background"] = (Color)Color.DarkGreen * 0.8f;
-            ToggleGreenStyle["IsChecked", true]["BorderColor"] = (Color)Color.White * 0.75f;
+            ToggleGreenStyle["IsChecked", true]["Background"] = Color.DarkGreen * 0.8f;
+            ToggleGreenStyle["IsChecked", true]["BorderColor"] = Color.White * 0.75f;
             ToggleGreenStyle["IsChecked", true]["Foreground"] = Color.White;
         }
 

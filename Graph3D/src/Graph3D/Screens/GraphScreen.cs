@@ -428,67 +428,63 @@ namespace Graph3D.Screens
 
 		public override void Update(GameTime gameTime)
 		{
-			float v = fadeAnimation.GetCurrentValue ();
+			float functionsValue = fadeAnimation.GetCurrentValue ();
 
 			// NaN never compares equal, so the first Update always applies the layout even though
 			// the animation starts at 0.
-			if (v != lastFunctionsValue) {
-				// Slides the panel in from the left edge. At v = 0 it sits one full width off
-				// screen, and at v = 0.5 with a 300 wide panel Left is -150.
-				functionsView.Left = - functionsView.ActualWidth * (1 - v);
-				functionsView.Alpha = v;
+			if (functionsValue != lastFunctionsValue) {
+				// Slides the panel in from the left edge. At functionsValue = 0 it sits one full
+				// width off screen, and at 0.5 with a 420 wide panel Left is -210.
+				functionsView.Left = - functionsView.ActualWidth * (1 - functionsValue);
+				functionsView.Alpha = functionsValue;
 				
 				// The open and save buttons, the title and the pause button fade out as the
 				// functions panel fades in, so both are never fully opaque together.
-				cmdOpen.Alpha = 1 - v;
-				cmdSave.Alpha = 1 - v;
+				cmdOpen.Alpha = 1 - functionsValue;
+				cmdSave.Alpha = 1 - functionsValue;
 
-				expressionAlpha = 1 - v;
+				expressionAlpha = 1 - functionsValue;
 				
-				lblFunction.Alpha = 1 - v;
-				chkPause.Alpha = 1 - v;
+				lblFunction.Alpha = 1 - functionsValue;
+				chkPause.Alpha = 1 - functionsValue;
 
-				lastFunctionsValue = v;
+				lastFunctionsValue = functionsValue;
 			}
 
-			float v2 = fadeOptions.GetCurrentValue();
+			float optionsValue = fadeOptions.GetCurrentValue();
 
-			if (v2 != lastOptionsValue) {
-				// Slides in from the right edge. At v2 = 0 Left equals the screen width (off
-				// screen), and at 1 the right edge of the panel meets the screen edge.
-				optionsView.Left = ActualWidth - optionsView.ActualWidth * v2;
-				optionsView.Alpha = v2;
-				lastOptionsValue = v2;
+			if (optionsValue != lastOptionsValue) {
+				// Slides in from the right edge. At optionsValue = 0 Left equals the screen width
+				// (off screen), and at 1 the right edge of the panel meets the screen edge.
+				optionsView.Left = ActualWidth - optionsView.ActualWidth * optionsValue;
+				optionsView.Alpha = optionsValue;
+				lastOptionsValue = optionsValue;
 			}
 
-			float v3 = fadeInfo.GetCurrentValue();
+			float infoValue = fadeInfo.GetCurrentValue();
 
-			if (v3 != lastInfoValue)
+			if (infoValue != lastInfoValue)
 			{
-				infoView.Left = ActualWidth - infoView.ActualWidth * v3;
-				infoView.Alpha = v3;
-				lastInfoValue = v3;
+				infoView.Left = ActualWidth - infoView.ActualWidth * infoValue;
+				infoView.Alpha = infoValue;
+				lastInfoValue = infoValue;
 			}
 			base.Update(gameTime);
 		}
 
 		/// <summary>
-		/// Returns true when a touch at v should go to the graph (rotation etc.) rather than to a
+		/// Returns true when a touch at position should go to the graph (rotation etc.) rather than to a
 		/// control.
 		/// </summary>
-		public bool IsGestureArea (Vector2 v)
+		public bool IsGestureArea (Vector2 position)
 		{
-			int left = 0;
-			int top = 0;
-			float width = ActualWidth;
-			float height = ActualHeight;
-			Rectangle rect = new Rectangle(left, top, (int)width, (int)height);
-			if (rect.Contains((int)v.X, (int)v.Y)) {
+			Rectangle rect = new Rectangle(0, 0, (int)ActualWidth, (int)ActualHeight);
+			if (rect.Contains((int)position.X, (int)position.Y)) {
 				foreach (Control c in Children.OfType<Control>()) {
 					// Any visible, non-transparent overlay view under the point claims the touch.
 					// gridRoot is skipped here because it spans the whole screen and its children
 					// are tested separately below.
-					if (c.Visible && c.Alpha > 0 && c != gridRoot && c.HitTest (v)) {
+					if (c.Visible && c.Alpha > 0 && c != gridRoot && c.HitTest (position)) {
 						return false;		
 					}
 				}
@@ -496,7 +492,7 @@ namespace Graph3D.Screens
 				foreach (Control c in gridRoot.Children.OfType<Control>()) {
 					// Any control on the grid with Alpha above 0 claims the touch, including menu
 					// buttons faded by the functions panel.
-					if (c.Visible && c.Alpha > 0 && c.HitTest (v)) {
+					if (c.Visible && c.Alpha > 0 && c.HitTest (position)) {
 						return false;		
 					}
 				}

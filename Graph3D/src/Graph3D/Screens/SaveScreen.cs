@@ -31,9 +31,9 @@ namespace Graph3D.Screens {
         /// built, so only the later values set the layout.
         /// </summary>
         public override void Initialize() {
-            float buttonWidth = 115f;
-            float button2Width = 340f;
-            float button3Width = 125f;
+            float digitKeyWidth = 115f;
+            float bottomKeyWidth = 340f;
+            float letterKeyWidth = 125f;
             float buttonScale = 1f;
 
             // This margin is replaced by the uniform margin of 20 set a few lines below.
@@ -41,11 +41,11 @@ namespace Graph3D.Screens {
                 Margin = new Thickness(10, 50, 10, 50),
             };
 
-            // These are the widths every key is actually built with: row 1 uses buttonWidth, rows
-            // 2 to 4 use button3Width, and the single bottom key uses button2Width.
-            buttonWidth = 70f;
-            button3Width = 76f;
-            button2Width = 270f;
+            // These are the widths every key is actually built with: row 1 uses digitKeyWidth, rows
+            // 2 to 4 use letterKeyWidth, and the single bottom key uses bottomKeyWidth.
+            digitKeyWidth = 70f;
+            letterKeyWidth = 76f;
+            bottomKeyWidth = 270f;
             buttonScale = 0.5f;
 
             this.gridRoot.Margin = new Thickness(20);
@@ -58,7 +58,7 @@ namespace Graph3D.Screens {
             this.gridRoot.RowDefinitions.Add(RowDefinition.Star);
             this.gridRoot.RowDefinitions.Add(RowDefinition.Star);
             this.gridRoot.RowDefinitions.Add(RowDefinition.Star);
-            this.gridRoot.RowDefinitions.Add(new RowDefinition(new GridLength(1f, GridUnitType.Star)));
+            this.gridRoot.RowDefinitions.Add(RowDefinition.Star);
             // The root grid must be in the screen's Children for it and its descendants to be laid
             // out and drawn.
             this.Children.Add(gridRoot);
@@ -165,13 +165,13 @@ namespace Graph3D.Screens {
             int i = 0;
             // The number of keys in each array must not exceed the columns defined for that row's
             // grid; extra keys would be given a column index that does not exist.
-            foreach (var number in new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "0" }) {
+            foreach (var key in new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "0" }) {
                 var cmd = new Button(this.Game, this.gridLine1, Fonts.Large) {
-                    Text = number,
+                    Text = key,
                     Margin = new Thickness(5),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    Width = buttonWidth,
+                    Width = digitKeyWidth,
                     Background = new Color(1f, 1f, 1f, 0.1f),
                     FontScale = buttonScale,
                 };
@@ -186,13 +186,13 @@ namespace Graph3D.Screens {
             #region Line 2
 
             i = 0;
-            foreach (var number in new string[] { "Q", "W", "E", "R", "T", "Y", "U", "I", "O", "P" }) {
+            foreach (var key in new string[] { "Q", "W", "E", "R", "T", "Y", "U", "I", "O", "P" }) {
                 var cmd = new Button(this.Game, this.gridLine2, Fonts.Large) {
-                    Text = number,
+                    Text = key,
                     Margin = new Thickness(5),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    Width = button3Width,
+                    Width = letterKeyWidth,
                     Background = new Color(1f, 1f, 1f, 0.1f),
                     FontScale = buttonScale,
                 };
@@ -207,13 +207,13 @@ namespace Graph3D.Screens {
             #region Line 3
 
             i = 0;
-            foreach (var number in new string[] { "A", "S", "D", "F", "G", "H", "J", "K", "L" }) {
+            foreach (var key in new string[] { "A", "S", "D", "F", "G", "H", "J", "K", "L" }) {
                 var cmd = new Button(this.Game, this.gridLine3, Fonts.Large) {
-                    Text = number,
+                    Text = key,
                     Margin = new Thickness(5),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    Width = button3Width,
+                    Width = letterKeyWidth,
                     Background = new Color(1f, 1f, 1f, 0.1f),
                     FontScale = buttonScale,
                 };
@@ -228,13 +228,13 @@ namespace Graph3D.Screens {
             #region Line 4
 
             i = 0;
-            foreach (var number in new string[] { "Z", "X", "C", "V", "B", "N", "M" }) {
+            foreach (var key in new string[] { "Z", "X", "C", "V", "B", "N", "M" }) {
                 var cmd = new Button(this.Game, this.gridLine4, Fonts.Large) {
-                    Text = number,
+                    Text = key,
                     Margin = new Thickness(5),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    Width = button3Width,
+                    Width = letterKeyWidth,
                     Background = new Color(1f, 1f, 1f, 0.1f),
                     FontScale = buttonScale,
                 };
@@ -250,13 +250,13 @@ namespace Graph3D.Screens {
 
             i = 0;
             // This row holds one key, 270 wide, labelled with underscores.
-            foreach (var number in new string[] { "_____" }) {
+            foreach (var key in new string[] { "_____" }) {
                 var cmd = new Button(this.Game, this.gridLine5, Fonts.Large) {
-                    Text = number,
+                    Text = key,
                     Margin = new Thickness(5),
                     VerticalAlignment = VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Center,
-                    Width = button2Width,
+                    Width = bottomKeyWidth,
                     Background = new Color(1f, 1f, 1f, 0.1f),
                     FontScale = buttonScale,
                 };
