@@ -115,8 +115,8 @@ namespace Graph3D.Components {
 
         public override void Initialize() {
             this.rcBackground = new Rectangle(this.Game, this) {
-                Background = (Color)Color.Gray * 0.4f,
-                BorderColor = (Color)Color.White * 0.45f,
+                Background = Color.Gray * 0.4f,
+                BorderColor = Color.White * 0.45f,
                 BorderThickness = new Thickness(1),
             };
             this.Children.Add(rcBackground);

@@ -47,8 +47,8 @@ namespace Graph3D.Components
         public event EventHandler Loading;
         public event EventHandler Loaded;
 
-        public float SolidAlpha { get; set; } = 0.3f;
-        public float WireAlpha { get; set; } = 0.7f;
+        public float SolidAlpha { get; set; } = Settings.DEFAULT_SOLID_ALPHA;
+        public float WireAlpha { get; set; } = Settings.DEFAULT_WIRE_ALPHA;
         public bool IsContourEnabled { get; set; }
 
         /// <summary>
@@ -108,11 +108,11 @@ namespace Graph3D.Components
             Function fn = null;
             try { fn = function?.Copy(); } catch { }
             float x0 = minX, x1 = maxX, y0 = minY, y1 = maxY, z0 = minZ, z1 = maxZ;
-            bool a = auto;
+            bool autoRange = auto;
             Task.Run(() =>
             {
                 Mesh m;
-                try { m = Build(fn, x0, x1, y0, y1, z0, z1, a, color1, color2, () => id != Volatile.Read(ref request)); }
+                try { m = Build(fn, x0, x1, y0, y1, z0, z1, autoRange, color1, color2, () => id != Volatile.Read(ref request)); }
                 catch { m = new Mesh { MinZ = z0, MaxZ = z1 }; }
                 if (m == null)
                     return;

@@ -19,7 +19,7 @@ namespace Graph3D.Views
     {
         WPFLight.Components.Rectangle rcBackground;
         Button cmdMarketplace, cmdContact;
-        Label lbl;
+        Label lblCopyright;
 
         Image imgLogo;
         Texture2D txLogo;
@@ -53,7 +53,7 @@ namespace Graph3D.Views
             cmdMarketplace.Foreground = Color.White;
             cmdMarketplace.Background = new Color(0.7f, 0.7f, 0.7f, 0.5f);
             cmdMarketplace.Text = "PLAY STORE";
-            cmdMarketplace.Click += (param0, param1) =>
+            cmdMarketplace.Click += (sender, e) =>
             {
                 // Errors from opening the store are swallowed, so a failed launch leaves the panel
                 // as it was.
@@ -81,7 +81,7 @@ namespace Graph3D.Views
             cmdContact.Foreground = Color.White;
             cmdContact.Background = new Color(0.5f, 0.5f, 0.5f, 0.5f);
             cmdContact.Text = "CONTACT";
-            cmdContact.Click += (param0, param1) =>
+            cmdContact.Click += (sender, e) =>
             {
                 // As with the store button, a failure to open the mail composer is ignored.
                 try
@@ -103,17 +103,17 @@ namespace Graph3D.Views
             cmdMarketplace.Margin = new Thickness(82, 155, 0, 0);
             cmdContact.Margin = new Thickness(82, 220, 0, 0);
 
-            lbl = new Label(game, this, Fonts.Large);
-            lbl.VerticalAlignment = VerticalAlignment.Top;
-            lbl.HorizontalAlignment = HorizontalAlignment.Left;
-            lbl.Height = 55;
-            lbl.Margin = new Thickness(60, 115, 0, 0);
-            lbl.FontScale = 0.28f;
-            lbl.Alpha = 0.6f;
-            lbl.Foreground = new Color(1, 1, 1, 0.4f);
+            lblCopyright = new Label(game, this, Fonts.Large);
+            lblCopyright.VerticalAlignment = VerticalAlignment.Top;
+            lblCopyright.HorizontalAlignment = HorizontalAlignment.Left;
+            lblCopyright.Height = 55;
+            lblCopyright.Margin = new Thickness(60, 115, 0, 0);
+            lblCopyright.FontScale = 0.28f;
+            lblCopyright.Alpha = 0.6f;
+            lblCopyright.Foreground = new Color(1, 1, 1, 0.4f);
             // The year comes from the device clock when the panel is built.
-            lbl.Text = "(C) " + DateTime.Now.Year + " Ixviro Pelleto";
-            Children.Add(lbl);
+            lblCopyright.Text = "(C) " + DateTime.Now.Year + " Ixviro Pelleto";
+            Children.Add(lblCopyright);
         }
 
         public override void Initialize()

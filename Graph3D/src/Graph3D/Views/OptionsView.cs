@@ -128,9 +128,9 @@ namespace Graph3D.Views
             // global.
             defaultButton.Click += delegate
             {
-                this.trackBarSolidAlpha.Value = 0.3f;
-                this.trackBarWireAlpha.Value = 0.7f;
-                this.trackBarCaptionAlpha.Value = 0.45f;
+                this.trackBarSolidAlpha.Value = Settings.DEFAULT_SOLID_ALPHA;
+                this.trackBarWireAlpha.Value = Settings.DEFAULT_WIRE_ALPHA;
+                this.trackBarCaptionAlpha.Value = Settings.DEFAULT_CAPTION_ALPHA;
             };
 
             #endregion
@@ -315,7 +315,7 @@ namespace Graph3D.Views
             };
             captionPanel.Children.Add(this.trackBarCaptionAlpha);
 
-            Label lblColor = new Label(base.Game, captionPanel, Fonts.Large)
+            Label lblCaption = new Label(base.Game, captionPanel, Fonts.Large)
             {
                 Left = 10,
                 Top = 15,
@@ -325,7 +325,7 @@ namespace Graph3D.Views
                 Foreground = new Color(255, 255, 255),
                 Text = "CAPTION"
             };
-            captionPanel.Children.Add(lblColor);
+            captionPanel.Children.Add(lblCaption);
 
             #endregion
 
@@ -652,28 +652,28 @@ namespace Graph3D.Views
         /// </summary>
         private float GetTrackValue(int value)
         {
-            float x = 0;
+            float position = 0;
             if (value == 1)
-                x = 0f;
+                position = 0f;
             else if (value == 5)
-                x = 0.1f;
+                position = 0.1f;
             else if (value == 10)
-                x = 0.2f;
+                position = 0.2f;
             else if (value == 20)
-                x = 0.3f;
+                position = 0.3f;
             else if (value == 50)
-                x = 0.4f;
+                position = 0.4f;
             else if (value == 100)
-                x = 0.5f;
+                position = 0.5f;
             else if (value == 500)
-                x = 0.6f;
+                position = 0.6f;
             else if (value == 1000)
-                x = 0.7f;
+                position = 0.7f;
             else if (value == 5000)
-                x = 0.8f;
+                position = 0.8f;
             else if (value == 10000)
-                x = 0.9f;
-            return x;
+                position = 0.9f;
+            return position;
         }
 
         private void UpdateRangeX()
@@ -682,11 +682,11 @@ namespace Graph3D.Views
             // from 0 to 10 (the small addition keeps 0.7f, a float just under 0.7, on step 7).
             // For example, 0.47 gives 4. The bar is then set to 0.4 and GetRange(4) gives 50, so
             // the label reads "-/+ 50".
-            int range = (int)(this.trackBarRangeX.Value * 10 + 0.001f);
+            int step = (int)(this.trackBarRangeX.Value * 10 + 0.001f);
             // Writing the snapped value back makes the thumb jump to the step it stands for, so
             // the bar and the label always agree.
-            this.trackBarRangeX.Value = range * 0.1f;
-            int x = this.GetRange((int)range);
+            this.trackBarRangeX.Value = step * 0.1f;
+            int x = this.GetRange(step);
             this.lblRangeX.Text = "-/+ " + x.ToString("n0");
             // This only stores the range in the settings. The game reloads it when the thumb is
             // released (TouchUp) or when auto-ranging is toggled, not on every step while
@@ -698,9 +698,9 @@ namespace Graph3D.Views
         {
             // Same step snapping as the X axis. A bar value of 0.63 gives step 6, which maps to a
             // range of 500.
-            int range = (int)(this.trackBarRangeY.Value * 10 + 0.001f);
-            this.trackBarRangeY.Value = range * 0.1f;
-            int y = this.GetRange((int)range);
+            int step = (int)(this.trackBarRangeY.Value * 10 + 0.001f);
+            this.trackBarRangeY.Value = step * 0.1f;
+            int y = this.GetRange(step);
             this.lblRangeY.Text = "-/+ " + y.ToString("n0");
             Settings.Current.RangeY = y;
         }
@@ -709,9 +709,9 @@ namespace Graph3D.Views
         {
             // Same step snapping as the X axis. This bar is disabled while auto Z ranging is on,
             // but it still holds the last stored range.
-            int range = (int)(this.trackBarRangeZ.Value * 10 + 0.001f);
-            this.trackBarRangeZ.Value = range * 0.1f;
-            int z = this.GetRange((int)range);
+            int step = (int)(this.trackBarRangeZ.Value * 10 + 0.001f);
+            this.trackBarRangeZ.Value = step * 0.1f;
+            int z = this.GetRange(step);
             this.lblRangeZ.Text = "-/+ " + z.ToString("n0");
             Settings.Current.RangeZ = z;
         }
