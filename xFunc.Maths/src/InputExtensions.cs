@@ -60,8 +60,7 @@ namespace xFunc.Maths
             // then true.
             if (index >= 0 && (text == null || (index <= text.Text.Length)))
             {
-                int current = exp.GetCursorIndex();
-                exp.SetLastIndex(current);
+                exp.SetLastIndex(exp.GetCursorIndex());
                 cursorIndexes[exp] = index;
             }
         }
@@ -74,9 +73,9 @@ namespace xFunc.Maths
         /// <summary>
         /// At index 0 this asks for -1, which SetCursorIndex ignores.
         /// </summary>
-        public static void DecrementIndex(this IMathExpression number)
+        public static void DecrementIndex(this IMathExpression exp)
         {
-            number.SetCursorIndex(number.GetCursorIndex() - 1);
+            exp.SetCursorIndex(exp.GetCursorIndex() - 1);
         }
 
         public static bool IsLeftNode(this IMathExpression exp)
@@ -120,11 +119,11 @@ namespace xFunc.Maths
                     {
                         current.FocusParent();
 
-                        IMathExpression c = GetFocusedExpression();
+                        IMathExpression focused = GetFocusedExpression();
                         // Setting the last index one below the cursor makes IsIndexFromLeft true
                         // for the expression now focused. If FocusParent changed nothing, this is
                         // the same expression as before.
-                        c.SetLastIndex(c.GetCursorIndex() - 1);
+                        focused.SetLastIndex(focused.GetCursorIndex() - 1);
                     }
                 }
             }
@@ -160,8 +159,7 @@ namespace xFunc.Maths
                     {
                         current.FocusParent();
 
-                        IMathExpression c = GetFocusedExpression();
-                        c.IncrementIndex();
+                        GetFocusedExpression().IncrementIndex();
                     }
                 }
             }
@@ -267,10 +265,9 @@ namespace xFunc.Maths
             if (exp == null)
                 throw new ArgumentNullException("exp");
             
-            Renderer.TextExpression textExpression = null;
-            textExpression = exp as Renderer.TextExpression;
+            Renderer.TextExpression textExpression = exp as Renderer.TextExpression;
             if (textExpression == null)
-                    textExpression = new Renderer.TextExpression(exp);
+                textExpression = new Renderer.TextExpression(exp);
 
             return textExpression;
         }
@@ -293,7 +290,7 @@ namespace xFunc.Maths
         }
 
         /// <summary>
-        /// Determines whether specified expression is type of <see cref="BinaryMathExpression"/>).
+        /// Determines whether specified expression is type of <see cref="BinaryMathExpression"/>.
         /// </summary>
         /// <param name="exp">The expression to determine.</param>
         /// <returns><c>true</c> if specified expression is type of <see cref="BinaryMathExpression"/>; otherwise <c>false</c>.</returns>
@@ -303,7 +300,7 @@ namespace xFunc.Maths
         }
 
         /// <summary>
-        /// Determines whether specified expression is type of <see cref="UnaryMathExpression"/>).
+        /// Determines whether specified expression is type of <see cref="UnaryMathExpression"/>.
         /// </summary>
         /// <param name="exp">The expression to determine.</param>
         /// <returns><c>true</c> if specified expression is type of <see cref="UnaryMathExpression"/>; otherwise <c>false</c>.</returns>

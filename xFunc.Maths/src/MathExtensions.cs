@@ -46,7 +46,7 @@ namespace xFunc.Maths {
         }
 
         /// <summary>
-        /// Checkes, if the cursor is visible.
+        /// Checks, if the cursor is visible.
         /// </summary>
         /// <param name="exp"></param>
         /// <returns></returns>
@@ -104,26 +104,26 @@ namespace xFunc.Maths {
                     int cHeight = !child ? 16 : 10;
                     Vector2 s = exp.Measure();
                     batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, DepthStencilState.Default, ScissorEnabled, null, transform);
-                    float x_ = 0;
+                    float offsetX = 0;
                     if (exp is Number) {
                         // For numbers and text the caret goes after the first index characters.
                         // Otherwise it sits at the left edge, or at the right edge when the cursor
                         // is at the last index. An index of 0 keeps it at the left.
                         int index = exp.GetCursorIndex();
                         if (index > 0) {
-                            x_ = ((Number)exp).MeasureNumber(index).X;
+                            offsetX = ((Number)exp).MeasureNumber(index).X;
                         }
                     }
                     else if (exp is TextExpression) {
                         int index = exp.GetCursorIndex();
                         if (index > 0) {
-                            x_ = ((TextExpression)exp).MeasureText(index).X;
+                            offsetX = ((TextExpression)exp).MeasureText(index).X;
                         }
                     }
                     else if (exp.IsLastIndex()) {
-                        x_ = s.X;
+                        offsetX = s.X;
                     }
-                    int x = (int)(position.X + x_);
+                    int x = (int)(position.X + offsetX);
                     int y = (int)(position.Y + s.Y / 2) - cHeight;
                     if (exp.IsCursorVisible()) {
                         batch.Draw(Textures.Background, new Rectangle(x, (int)(position.Y + s.Y / 2) - cHeight, 2, cHeight * 2), CURSOR_COLOR);
@@ -409,7 +409,7 @@ namespace xFunc.Maths {
             batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.AnisotropicClamp, DepthStencilState.Default, ScissorEnabled, null, transform);
             batch.DrawString(Fonts.Math, "log", new Vector2(position.X + 0, position.Y + exp.Measure().Y / 2 - sLog.Y / 2), color);
             batch.End();
-            // The base is drawn as a subscript, starting halfway down the radicand plus 8.
+            // The base is drawn as a subscript, starting halfway down the argument plus 8.
             // MeasureLog reserves exactly this drop.
             exp.Left.Draw(batch, new Vector2(position.X + sLog.X + 3, position.Y + sR.Y / 2 + 8), transform);
             exp.Right.Draw(batch, new Vector2(position.X + sLog.X + sL.X + 5, position.Y + 0), transform);
@@ -584,17 +584,17 @@ namespace xFunc.Maths {
                 }
 
                 // '*' is drawn as a slightly smaller 'x', shifted by its own origin.
-                bool spec = c == '*';
-                if (spec) {
+                bool asterisk = c == '*';
+                if (asterisk) {
                     c = 'x';
                 }
                 // 'y' comes from the large font scaled to 0.38 and needs no origin lift, unlike
                 // the Math font glyphs.
                 if (c == 'y') {
-                    batch.DrawString(Fonts.Large, c.ToString(), position, color * alpha, 0.0f, !spec ? Vector2.Zero : new Vector2(-2, -5), (spec ? 0.85f : 1) * scale * 0.38f, SpriteEffects.None, 0f);
+                    batch.DrawString(Fonts.Large, c.ToString(), position, color * alpha, 0.0f, !asterisk ? Vector2.Zero : new Vector2(-2, -5), (asterisk ? 0.85f : 1) * scale * 0.38f, SpriteEffects.None, 0f);
                 }
                 else {
-                    batch.DrawString(Fonts.Math, c.ToString(), position, color * alpha, 0.0f, !spec ? new Vector2(0, -4) : new Vector2(-2, -8), (spec ? 0.85f : 1) * scale, SpriteEffects.None, 0f);
+                    batch.DrawString(Fonts.Math, c.ToString(), position, color * alpha, 0.0f, !asterisk ? new Vector2(0, -4) : new Vector2(-2, -8), (asterisk ? 0.85f : 1) * scale, SpriteEffects.None, 0f);
                 }
             }
 
@@ -729,8 +729,7 @@ namespace xFunc.Maths {
             // The index must not exceed the length of the formatted number, or Substring throws.
             // The format must match MeasureNumber and DrawNumber so that the caret lines up with
             // the digits.
-            Vector2 size = Fonts.Math.MeasureString(number.ToString().Substring(0, index));
-            return size;
+            return Fonts.Math.MeasureString(number.ToString().Substring(0, index));
         }
 
         /// <summary>
@@ -973,7 +972,7 @@ namespace xFunc.Maths {
             // This takes everything before the first '(' of the formatted name, after shortening
             // the arc functions. A name without '(' makes IndexOf return -1, and Substring then
             // throws.
-            return name.ToString().Substring(0, name.IndexOf('('));
+            return name.Substring(0, name.IndexOf('('));
         }
 
         #endregion

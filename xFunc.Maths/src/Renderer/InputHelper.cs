@@ -11,7 +11,7 @@ namespace xFunc.Maths.Renderer
         {
             // Both top-row and keypad digit keys count. This relies on D0–D9 and NumPad0–NumPad9
             // each being contiguous in Keys.
-            return ((int)key >= (int)Keys.D0 && (int)key <= (int)Keys.D9) || ((int)key >= (int)Keys.NumPad0 && (int)key <= (int)Keys.NumPad9);
+            return (key >= Keys.D0 && key <= Keys.D9) || (key >= Keys.NumPad0 && key <= Keys.NumPad9);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace xFunc.Maths.Renderer
             return char.IsNumber(c);
         }
 
-        public static bool IsComma(char c)
+        public static bool IsDecimalPoint(char c)
         {
             // Only '.' is accepted as the decimal separator.
             return c == '.';

@@ -11,9 +11,9 @@ namespace xFunc.Maths.Renderer
 		/// <summary>
 		/// Overwrites the flag, so the last caller wins.
 		/// </summary>
-		public static void SwapVariables(bool p)
+		public static void SwapVariables(bool swapped)
 		{
-			swap = p;
+			swap = swapped;
 		}
 		public static bool IsSwapped()
 		{

@@ -222,9 +222,9 @@ namespace xFunc.Maths.Renderer
                         break;
                 }
             }
-            else if (j > 0 && (InputHelper.IsNumber(text[j - 1]) || InputHelper.IsComma(text[j - 1])))
+            else if (j > 0 && (InputHelper.IsNumber(text[j - 1]) || InputHelper.IsDecimalPoint(text[j - 1])))
             {
-                while (j > 0 && (InputHelper.IsNumber(text[j - 1]) || InputHelper.IsComma(text[j - 1])))
+                while (j > 0 && (InputHelper.IsNumber(text[j - 1]) || InputHelper.IsDecimalPoint(text[j - 1])))
                     j--;
             }
             else if (j > 0 && (InputHelper.IsVariable(text[j - 1]) || InputHelper.IsConstant(text[j - 1]) || text[j - 1] == '$'))
