@@ -140,8 +140,7 @@ namespace xFunc.Maths
                 {
                     while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.'))
                         i++;
-                    double value = double.Parse(s.Substring(start, i - start), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
-                    return new Number(value);
+                    return new Number(double.Parse(s.Substring(start, i - start), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture));
                 }
                 if (!char.IsLetter(Peek))
                     throw new FormatException(Peek == '\0' ? "Unexpected end of " + s : "Unexpected '" + Peek + "' in " + s);

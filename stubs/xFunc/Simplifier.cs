@@ -11,10 +11,10 @@ namespace xFunc.Maths
     {
         public IMathExpression Simplify(IMathExpression expression)
         {
-            return S(expression);
+            return SimplifyNode(expression);
         }
 
-        private static IMathExpression S(IMathExpression e)
+        private static IMathExpression SimplifyNode(IMathExpression e)
         {
             // A constant part with a whole value (the same in every angle unit) becomes a number: 2+3, ln(e), 5!.
             if (!(e is Number) && Ex.IsConstant(e) && Whole(e, out double w))
@@ -28,13 +28,13 @@ namespace xFunc.Maths
                 case Add or Sub or Mul or Div or UnaryMinus:
                     return SumOf(e);
                 case Pow p:
-                    return Power(S(p.Left), S(p.Right));
+                    return Power(SimplifyNode(p.Left), SimplifyNode(p.Right));
                 case BinaryMathExpression b:
-                    return b.Create(S(b.Left), S(b.Right));
+                    return b.Create(SimplifyNode(b.Left), SimplifyNode(b.Right));
                 case UnaryMathExpression u:
-                    return u.Create(S(u.Argument));
+                    return u.Create(SimplifyNode(u.Argument));
                 default: // a foreign node (editor text): simplify what it reads as
-                    return S(new MathParser().Parse(e.ToString()));
+                    return SimplifyNode(new MathParser().Parse(e.ToString()));
             }
         }
 
@@ -157,7 +157,7 @@ namespace xFunc.Maths
                     Factorize(u.Argument, exp, t);
                     return;
             }
-            IMathExpression s = S(e);
+            IMathExpression s = SimplifyNode(e);
             if (s is Mul or Div or UnaryMinus)
             {
                 Factorize(s, exp, t);

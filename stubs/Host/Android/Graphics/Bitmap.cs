@@ -27,7 +27,7 @@ namespace Android.Graphics
             IntPtr start = bitmap.GetPixels();
             for (int row = 0; row < height; row++)
             {
-                Marshal.Copy(pixels, offset + row * stride, start + ((y + row) * bitmap.Width + x) * 4, width);
+                Marshal.Copy(pixels, offset + row * stride, start + ((y + row) * bitmap.Width + x) * bitmap.BytesPerPixel, width);
             }
         }
 
